@@ -11,12 +11,9 @@ public static class Example
 {
     public const float Step = 0.02f;
 
-    static readonly (string field, string label)[] hud =
-    {
-        ("roundText", ""), ("scoreText", ""), ("livesText", ""), ("warriorScoreText", "warriors: "),
-        ("kingScoreText", "kings: "), ("deathBringerCountText", "deathbringers: "), ("GAMEOVER", "")
-    };
-    static readonly List<(string label, TextMeshProUGUI text)> texts = new List<(string, TextMeshProUGUI)>();
+    static readonly string[] hud =
+        { "roundText", "scoreText", "livesText", "warriorScoreText", "kingScoreText", "deathBringerCountText", "GAMEOVER" };
+    static readonly List<TextMeshProUGUI> texts = new List<TextMeshProUGUI>();
     static Transform spotlight;
 
     // Lays out the game's scene in an empty one and sets the scripts' fields, as Unity loads a scene.
@@ -40,15 +37,14 @@ public static class Example
         var bars = new GameObject("bars");
         bars.AddComponent<Animator>();
         Set(movement, "bars", bars);
-        foreach (var (field, label) in hud)
+        foreach (var field in hud)
         {
-            var text = new GameObject(field).AddComponent<TextMeshProUGUI>();
-            Set(movement, field, text);
-            texts.Add((label, text));
+            texts.Add(new GameObject(field).AddComponent<TextMeshProUGUI>());
+            Set(movement, field, texts[^1]);
         }
-        texts[0].text.text = "ROUND: 1";
-        texts[6].text.text = "GAME OVER";
-        texts[6].text.gameObject.SetActive(false);
+        texts[0].text = "ROUND: 1";
+        texts[6].text = "GAME OVER";
+        texts[6].gameObject.SetActive(false);
 
         var master = new GameObject("GameMaster") { tag = "GameController" }.AddComponent<GameMaster>();
         string[] tags = { "Warrior", "Warrior", "Warrior", "King", "DeathBringer" };
@@ -94,7 +90,7 @@ public static class Example
                 case "wait": Run(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
                 default: Engine.Frame(Step); break;
             }
-            var shown = texts.Where(t => t.text.isActiveAndEnabled).Select(t => t.label + t.text.text);
+            var shown = texts.Where(t => t.isActiveAndEnabled).Select(t => t.text);
             Console.WriteLine($"spotlight ({spotlight.position.x:0.00}, {spotlight.position.y:0.00})  " + string.Join("  ", shown));
         }
     }

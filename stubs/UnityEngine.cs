@@ -35,7 +35,7 @@ public struct Vector3
 
 public struct Quaternion
 {
-    public static Quaternion identity => new Quaternion();
+    public static Quaternion identity => default;
 }
 
 public static class Random
@@ -129,7 +129,7 @@ public class Rigidbody2D : Component
     public RigidbodyConstraints2D constraints;
 
     // Mass 1: an impulse adds to the velocity.
-    public void AddForce(Vector2 force, ForceMode2D mode) => velocity = new Vector2(velocity.x + force.x, velocity.y + force.y);
+    public void AddForce(Vector2 force, ForceMode2D mode) { velocity.x += force.x; velocity.y += force.y; }
 
     internal void Move(float seconds)
     {
@@ -172,14 +172,13 @@ public class MonoBehaviour : Component
 public static class Engine
 {
     public static readonly List<GameObject> objects = new List<GameObject>();
-    public static float time;
+    static float time;
     static readonly List<(IEnumerator routine, float at)> routines = new List<(IEnumerator, float)>();
 
     public static void Clear()
     {
         objects.Clear();
         routines.Clear();
-        Input.pressed = null;
     }
 
     public static void Frame(float seconds)
