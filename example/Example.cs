@@ -40,6 +40,7 @@ public static class Example
         foreach (var field in hud)
         {
             texts.Add(new GameObject(field).AddComponent<TextMeshProUGUI>());
+            texts[^1].transform.parent = gui.transform;
             Set(movement, field, texts[^1]);
         }
         texts[0].text = "ROUND: 1";

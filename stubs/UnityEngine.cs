@@ -66,7 +66,8 @@ public class WaitForSeconds
 public class GameObject
 {
     public string name, tag;
-    public bool activeInHierarchy { get; private set; } = true;
+    bool active = true;
+    public bool activeInHierarchy => active && (transform.parent?.gameObject.activeInHierarchy ?? true);
     internal List<Component> components = new List<Component>();
 
     public GameObject(string name)
@@ -77,7 +78,7 @@ public class GameObject
     }
 
     public Transform transform => GetComponent<Transform>();
-    public void SetActive(bool value) => activeInHierarchy = value;
+    public void SetActive(bool value) => active = value;
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
     public T AddComponent<T>() where T : Component, new()
@@ -109,6 +110,7 @@ public class Component
 public class Transform : Component
 {
     public Vector3 position;
+    public Transform parent;
     public Vector3 localScale = new Vector3(1, 1, 1);
 }
 

@@ -57,7 +57,7 @@ public class GameTests
     public void PlayStartsTheGameTwoSecondsAfterTheCameraZoom()
     {
         Space();
-        Assert.False(Find("GUI").activeInHierarchy);
+        Assert.False(Find("scoreText").activeInHierarchy);
         Assert.Equal(RigidbodyConstraints2D.None, Body.constraints);
         master.BeginGame();
         Assert.Equal(new[] { "startGame" }, Camera.main.GetComponent<Animator>().triggers);
